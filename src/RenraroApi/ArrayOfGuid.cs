@@ -1,0 +1,11 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Runtime.Serialization;
+
+namespace Renraro.ShopifyConnector.RenraroApi
+{
+	[GeneratedCode("Microsoft.Tools.ServiceModel.Svcutil", "2.1.0")]
+	[DebuggerStepThrough]
+	[CollectionDataContract(Name = "ArrayOfGuid", Namespace = "http://renraro.com/", ItemName = "guid")]
+	public class ArrayOfGuid : List<string> { }
+}
