@@ -6,7 +6,6 @@ using System.ServiceModel.Channels;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Renraro.ShopifyConnector.Backend;
-using Renraro.ShopifyConnector.Backend.Services;
 using System.Globalization;
 using IO.Swagger.Model;
 using Microsoft.Extensions.Logging;

@@ -85,8 +85,8 @@ namespace Renraro.ShopifyConnector.Model
             OutputKind = mapping.Element("OutputKind")?.Value ?? "";
             ExpressionType = mapping.Element("ExpressionType")?.Value ?? "";
             Type = mapping.Element("Type")?.Value ?? "";
-            // Without a Feature element the id stays null and every caption, unit, abbreviation
-            // and help text stays empty.
+            // Without a Feature element the id stays null and the feature name, every caption,
+            // unit, abbreviation and help text stays empty.
             XElement? feature = mapping.Element("Feature");
             if (feature is not null)
             {
@@ -96,6 +96,7 @@ namespace Renraro.ShopifyConnector.Model
                     // Id stays null when the feature has no Id element.
                     Id = EcApiParser.ToInt(idElement);
                 }
+                FeatureName = feature.Element("Name")?.Value ?? "";
                 // The culture's name is put into the XPath filter, so only entries whose culture
                 // attribute matches it exactly are picked; an invariant culture yields an empty
                 // name and no match is expected.

@@ -534,7 +534,7 @@ namespace Renraro.ShopifyConnector.Services
                 // Dimensions that never got an option id have nothing in the store to trim.
                 if (variantDimension.BcOptionId != null)
                 {
-                    var variantOptionValueToBeDelete = variantDimension.VariantOptionValues.GetToBeDelete(bcCurrentVariantOption);
+                    var variantOptionValueToBeDelete = EcVariantOptionValue.GetToBeDelete(variantDimension.VariantOptionValues, bcCurrentVariantOption);
 
                     _logger.LogDebug($"Delete variant option ids: {JsonConvert.SerializeObject(variantOptionValueToBeDelete)}");
 
@@ -772,13 +772,14 @@ namespace Renraro.ShopifyConnector.Services
             }
 
             // Deactivate takes precedence: when both flags are set, products are hidden and none
-            // are deleted. Only products that are still visible are sent.
+            // are deleted. Only products that are still visible are sent, each marked hidden.
             if (_ecSettings.ProductSyncType.HasFlag(SyncTypeEnum.Deactivate))
             {
                 var productsToDeactivate = productsOnlyInBc.Where(bc => bc.IsVisible == true) ?? new List<ProductFull>();
                 _logger.LogDebug($"{productsToDeactivate.Count()} products to be deactivated");
                 foreach (var productsToDeactivateChunk in productsToDeactivate.Chunk(UpdateChunkLimit))
                 {
+                    Array.ForEach(productsToDeactivateChunk, p => p.IsVisible = false);
                     _logger.LogDebug("Deactivate product ids: " + JsonConvert.SerializeObject(productsToDeactivateChunk));
                     await _bigCommerceApiClient.ProductsApi.UpdateProductsAsync("", "", productsToDeactivateChunk.ToList(), "is_visible");
 

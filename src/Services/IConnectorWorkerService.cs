@@ -1,0 +1,8 @@
+namespace Renraro.ShopifyConnector.Services;
+
+/// <summary>
+/// <see cref="ConnectorWorkerService"/>
+/// </summary>
+public interface IConnectorWorkerService
+{
+}
