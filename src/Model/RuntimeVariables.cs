@@ -8,7 +8,7 @@ namespace Renraro.ShopifyConnector.Model;
 /// </summary>
 public class RuntimeVariables
 {
-    private static readonly string _fileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) ?? "", @"AppData\RuntimeVariables.json");
+    private static readonly string _fileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) ?? "", "AppData", "RuntimeVariables.json");
     
     public DateTimeOffset LastSuccessfulProductsUpdateModifiedFrom { get; set; }
     public DateTimeOffset LastSuccessfulProductsUpdateModifiedTo { get; set; }
