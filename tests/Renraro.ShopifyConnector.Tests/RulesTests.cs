@@ -6,22 +6,12 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Renraro.ShopifyConnector.Backend;
 using Renraro.ShopifyConnector.Model;
 using Renraro.ShopifyConnector.Utils;
-using Xunit;
 using OptionType = IO.Swagger.Model.ProductOptionBase.TypeEnum;
 
 namespace Renraro.ShopifyConnector.Tests;
 
 public class RulesTests
 {
-    private sealed class ListLogger : ILogger<RenraroApiClient>
-    {
-        public List<string> Messages { get; } = new();
-        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
-        public bool IsEnabled(LogLevel logLevel) => true;
-        public void Log<TState>(LogLevel level, EventId id, TState state, Exception? ex, Func<TState, Exception?, string> format) =>
-            Messages.Add(format(state, ex));
-    }
-
     private static readonly ILogger<RenraroApiClient> Log = NullLogger<RenraroApiClient>.Instance;
 
     private static readonly List<ChannelWithoutCurrencies> StoreChannels = new()
@@ -63,7 +53,7 @@ public class RulesTests
     [InlineData("CategorySyncType", "", SyncTypeEnum.NoSync, null)]
     public void SyncType_ValidEntriesOred_BadOnesWarnedAndIgnored_EmptyIsNoSync(string name, string value, SyncTypeEnum expected, string? bad)
     {
-        var log = new ListLogger();
+        var log = new ListLogger<RenraroApiClient>();
         var s = Settings(Set(name, value), log: log);
         var (changed, other) = name == "ProductSyncType" ? (s.ProductSyncType, s.CategorySyncType) : (s.CategorySyncType, s.ProductSyncType);
         Assert.Equal(expected, changed);
@@ -77,7 +67,7 @@ public class RulesTests
     {
         var d = Settings();
         Assert.Equal((60, 0), (d.DeltaSyncFrequencyInMin, d.FullSyncFrequencyInMin));
-        var log = new ListLogger();
+        var log = new ListLogger<RenraroApiClient>();
         var s = Settings(Set("FullSyncFrequencyInMin", "1440") + Set("DeltaSyncFrequencyInMin", "15") +
                          Set("DeltaSyncFrequencyInMin", "soon"), log: log);
         Assert.Equal((15, 1440), (s.DeltaSyncFrequencyInMin, s.FullSyncFrequencyInMin));
