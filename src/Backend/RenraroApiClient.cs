@@ -58,8 +58,8 @@ public class RenraroApiClient : IRenraroApiClient
 
         _renraroApiClient = new GetDataSoapClient(GetDataSoapClient.EndpointConfiguration.GetDataSoap, options.Value.GetDataUri);
 
-        // The scope is never disposed, so OperationContext.Current stays set on this thread; the
-        // header written below depends on it being current here.
+        // The scope is never disposed, so OperationContext.Current stays set in this async flow
+        // (the worker's, which makes every later call); the header written below depends on it.
         new OperationContextScope(_renraroApiClient.InnerChannel);
         /* Optionally write out message properties */
         var httpRequestProperty = new HttpRequestMessageProperty();

@@ -232,14 +232,11 @@ namespace Renraro.ShopifyConnector.Model
                 {
                     var bcVariant = bcVariants?.Data?.Where(v => v.Sku.Equals(ecVariant.Sku)).FirstOrDefault();
                     var optionValues = EcVariantOptionValue.ToBcModel(ecVariant.VariantOptionValues);
-                    // The store id is adopted only when the option value count matches and at
-                    // least one new option value id is missing from the store variant; otherwise
-                    // BcVariantId keeps whatever value it already had.
-                    if (optionValues.Count == bcVariant?.OptionValues.Count &&
-                        optionValues.Any(newOv =>
-                            !bcVariant.OptionValues.Select(oldOv => oldOv.Id).Contains(newOv.Id)))
+                    // The store id is adopted when the option value count matches, whether or not
+                    // an option value changed; otherwise BcVariantId keeps whatever value it
+                    // already had.
+                    if (optionValues.Count == bcVariant?.OptionValues.Count)
                     {
-                        //some attribute changed.
                         ecVariant.BcVariantId = bcVariant?.Id;
                     }                
                     

@@ -136,21 +136,23 @@ namespace Renraro.ShopifyConnector.Services
             _logger.LogDebug("Start delta synchronization of products");
 
             IEnumerable<EcProduct> ecProducts;
-            // The window moves forward before the read, so the read covers (previous To, now]. If
-            // the run later fails, that interval has still been consumed.
+            // The read covers (previous To, now]. The window moves forward only once the read and
+            // the linking succeed, so a failed run leaves that interval to the next run.
             if (!_ecSettings.ProductKeyType.Equals(ProductKeyTypeEnum.Id))
             {
-                _runtimeVariables.LastSuccessfulProductsUpdateModifiedFrom =
-                    _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo;
-                _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo = DateTimeOffset.UtcNow;
+                var modifiedTo = DateTimeOffset.UtcNow;
 
                 ecProducts = await _renraroApiClient.GetProductsByModifiedInterval(
-                                 _runtimeVariables.LastSuccessfulProductsUpdateModifiedFrom,
-                                 _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo, _channels, _categories,
+                                 _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo,
+                                 modifiedTo, _channels, _categories,
                                  _ecSettings) ??
                              new List<EcProduct>();
 
                 await updateBcProductIdByKeyDeltaSync(ecProducts);
+
+                _runtimeVariables.LastSuccessfulProductsUpdateModifiedFrom =
+                    _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo;
+                _runtimeVariables.LastSuccessfulProductsUpdateModifiedTo = modifiedTo;
             }
             else
             {
@@ -179,8 +181,8 @@ namespace Renraro.ShopifyConnector.Services
                 var count = 0;
                 foreach (var ecProduct in ecProducts)
                 {
-                    // This sits outside the per-product try, so cancellation is caught by the
-                    // outer catch. It ends the loop and is only logged, not rethrown.
+                    // This sits outside the per-product try, so cancellation passes the outer
+                    // catch and ends the run before anything is hidden, deleted or saved.
                     _cancellationToken.ThrowIfCancellationRequested();
 
                     count += 1;
@@ -201,7 +203,8 @@ namespace Renraro.ShopifyConnector.Services
 
                         // Queued deletes, variant writes, channel writes and write-backs must
                         // finish before the product counts as done. If one fails, the exception
-                        // lands in the catch below and the product is reported as failed.
+                        // lands in the catch below, the queue is cleared and the product is
+                        // reported as failed.
                         Task.WaitAll(_tasksToWaitFor.ToArray());
                         _tasksToWaitFor.Clear();
 
@@ -212,6 +215,7 @@ namespace Renraro.ShopifyConnector.Services
                     }
                     catch (Exception ex)
                     {
+                        _tasksToWaitFor.Clear();
                         _logger.LogError("The product " + ecProduct.Name +
                                          " failed with error message: " + ex.Message);
 
@@ -224,7 +228,7 @@ namespace Renraro.ShopifyConnector.Services
                 Task.WaitAll(_tasksToWaitFor.ToArray());
                 _tasksToWaitFor.Clear();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 _logger.LogError(ex.Message);
             }

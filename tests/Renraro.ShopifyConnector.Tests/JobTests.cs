@@ -203,6 +203,7 @@ public class JobTests
         Assert.Equal($"{id}", await standIn.Field(10, "SyncID"));
         Assert.NotNull(await standIn.Field(10, "SyncDate"));
         Assert.NotNull(await standIn.Field(101, "SyncDate"));
+        var variantIds = (await standIn.Store.ProductVariantsApi.GetVariantsByProductIdAsync(id)).Data.Select(v => v.Id).Order();
 
         await standIn.SetField(10, "name", "Runner 2");
         await standIn.SetField(10, "channels", "Default Storefront");
@@ -211,6 +212,7 @@ public class JobTests
         Assert.Equal("Runner 2", Assert.Single(await StoreProducts(standIn), p => p.Sku == "RUN").Name);
         var variants = (await standIn.Store.ProductVariantsApi.GetVariantsByProductIdAsync(id)).Data;
         Assert.Equal(new[] { "RUN-BLUE", "RUN-RED" }, variants.Select(v => v.Sku).Order());
+        Assert.Equal(variantIds, variants.Select(v => v.Id).Order());
         Assert.All(variants, v => Assert.Equal(option.Id, Assert.Single(v.OptionValues).OptionId));
         Assert.Single((await standIn.Store.ProductVariantOptionsApi.GetOptionsAsync(id)).Data);
         Assert.Equal(2, (await standIn.Store.ProductImagesApi.GetProductImagesAsync(id)).Data.Count);

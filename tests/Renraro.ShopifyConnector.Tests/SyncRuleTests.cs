@@ -1,4 +1,7 @@
+using System.Reflection;
+using IO.Swagger.Api;
 using IO.Swagger.Model;
+using Renraro.ShopifyConnector.BigCommerce;
 using Renraro.ShopifyConnector.Services;
 using static Renraro.ShopifyConnector.Tests.JobTests;
 using static Renraro.ShopifyConnector.Tests.StandIn;
@@ -34,6 +37,35 @@ public class SyncRuleTests
 
         Assert.Equal("The Product Key is set to Sku, the product sku is empty", error.Message);
         Assert.Empty(await StoreProducts(standIn));
+    }
+
+    [Fact]
+    public async Task AFailedSkuDeltaLeavesItsWindowToTheNextRun()
+    {
+        await using var standIn = await StartAsync(Data(Setting("BigCommerceProductKeyType", "Sku"),
+            products: Product(10, Fields("name", "Runner", "sku", "RUN")) + Product(20, Fields("name", "Walker"))));
+        var runtimeVariables = FreshRuntimeVariables();
+
+        await Assert.ThrowsAsync<Exception>(async () => await (await standIn.Products(runtimeVariables)).SyncDeltaProducts());
+        await standIn.SetField(20, "sku", "WALK");
+        await (await standIn.Products(runtimeVariables)).SyncDeltaProducts();
+
+        Assert.Equal(new[] { "RUN", "WALK" }, (await StoreProducts(standIn)).Select(p => p.Sku).Order());
+    }
+
+    [Fact]
+    public async Task AFailedQueuedStoreCallFailsOnlyItsOwnProduct()
+    {
+        await using var standIn = await StartAsync(Data(products:
+            Product(10, Fields("name", "Runner", "sku", "RUN", "channels", "Outlet")) + Product(20, Fields("name", "Walker", "sku", "WALK", "channels", "None"))));
+        var products = await standIn.Products();
+        typeof(BigCommerceApiClient).GetField("<ChannelAssignmentsApi>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(standIn.Store, new ChannelAssignmentsApi(standIn.Url + "/gone", "token"));
+
+        await products.SyncFullProducts();
+
+        Assert.StartsWith("One or more errors occurred.", await standIn.Field(10, "SyncMsg"));
+        Assert.Equal("", await standIn.Field(20, "SyncMsg"));
     }
 
     [Theory]
