@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Renraro.ShopifyConnector.Backend;
 using System.Globalization;
 using IO.Swagger.Model;
 using Microsoft.Extensions.Logging;
@@ -242,7 +241,7 @@ public class RenraroApiClient : IRenraroApiClient
                 )
             )
         );
-        var responseXml = await getData(xDocument.ToString());
+        await getData(xDocument.ToString());
     }
 
     public async Task UpdateBcProductId(EcProduct ecProduct, int bcProductId, DateTimeOffset bcModifiedDate)
@@ -271,7 +270,7 @@ public class RenraroApiClient : IRenraroApiClient
         );
         // The response is only checked for errors in getData, which logs them; a failed update
         // does not throw.
-        var responseXml = await getData(xDocument.ToString());
+        await getData(xDocument.ToString());
     }
 
     public async Task UpdateProductErrorMessage(int id, string message)
@@ -294,7 +293,7 @@ public class RenraroApiClient : IRenraroApiClient
                 )
             )
         );
-        var responseXml = await getData(xDocument.ToString());
+        await getData(xDocument.ToString());
     }
 
 
@@ -360,8 +359,8 @@ public class RenraroApiClient : IRenraroApiClient
     /// <param name="errorXml">The response from Renraro EC</param>
     private void responseErrorHandling(XDocument errorXml)
     {
-        var errNodes = errorXml.XPathSelectElement("/Response/Error");
-        if (errNodes != null)
+        var errorNode = errorXml.XPathSelectElement("/Response/Error");
+        if (errorNode != null)
         {
             // Falls back to the whole response XML when the Error node has no Message child.
             var errorMessage = errorXml.XPathSelectElement("/Response/Error/Message")?.Value ?? $"{errorXml}";

@@ -69,8 +69,7 @@ public class EcCategory
     {
         // A category without a numeric id attribute throws; Parse catches that, logs it, and skips
         // only this node.
-        var _id = int.TryParse(category?.Attribute("id")?.Value, out var id);
-        if (!_id)
+        if (!int.TryParse(category?.Attribute("id")?.Value, out var id))
             throw new InvalidDataException("The CategoryId is missing");
         Id = id;
 

@@ -151,12 +151,12 @@ namespace Renraro.ShopifyConnector.Model
 
         public IEnumerator<EcImage> GetEnumerator()
         {
-            return ((IEnumerable<EcImage>)_images).GetEnumerator();
+            return _images.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return ((IEnumerable)_images).GetEnumerator();
+            return _images.GetEnumerator();
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Renraro.ShopifyConnector.Model
         /// <summary>
         /// Ecommerce mapping root path.
         /// </summary>
-        public const string rootPathforMapping = @"/Response/Result/Channel/Product/Mappings/Mapping";
+        public const string RootPathForMapping = @"/Response/Result/Channel/Product/Mappings/Mapping";
 
         /// <summary>
         /// Mapping id.
@@ -120,10 +120,10 @@ namespace Renraro.ShopifyConnector.Model
             List<EcMapping> ecMappings = new();
             // Only Mapping elements under this exact path are read; a document with another layout
             // yields an empty list.
-            var mappingElements = mappings.XPathSelectElements(rootPathforMapping);
+            var mappingElements = mappings.XPathSelectElements(RootPathForMapping);
             foreach (XElement mapping in mappingElements)
             {
-                // The logger is passed on although the constructor shown does not use it.
+                // The logger is passed on although the constructor does not use it.
                 ecMappings.Add(new EcMapping(mapping, logger, culture));
             }
             return ecMappings;

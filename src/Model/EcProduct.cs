@@ -330,10 +330,10 @@ namespace Renraro.ShopifyConnector.Model
                             continue;
 
                         case "channels":
-                            var channelsS = EcApiParser.Multi(field, EcApiParser.ToString);
+                            var channelNames = EcApiParser.Multi(field, EcApiParser.ToString);
                             // A "channels" field replaces any channel list from an earlier one and
                             // stops the default channel from being applied below.
-                            Channels = resolveChannels(bcChannels, channelsS);
+                            Channels = resolveChannels(bcChannels, channelNames);
                             continue;
 
                         case "image_url":
@@ -397,8 +397,8 @@ namespace Renraro.ShopifyConnector.Model
                 // at all, the product's own date is returned.
                 if (!bcModifiedDate.HasValue || Variants.Any(v => v.BcModifiedDate == null))
                     return null;
-                var maxV = Variants.Max(v => v.BcModifiedDate);
-                return maxV > bcModifiedDate ? maxV : bcModifiedDate;
+                var maxVariantDate = Variants.Max(v => v.BcModifiedDate);
+                return maxVariantDate > bcModifiedDate ? maxVariantDate : bcModifiedDate;
             }
             set => bcModifiedDate = value;
         }
@@ -486,9 +486,8 @@ namespace Renraro.ShopifyConnector.Model
         {
             if (!VariantDimensions.Any() && Variants.Any())
             {
-                var p =
-                    $"The product {Name} has {Variants.Count()} variants, but no Variant Dimension. The product can not be created without the variant dimension";
-                throw new Exception(p);
+                throw new Exception(
+                    $"The product {Name} has {Variants.Count()} variants, but no Variant Dimension. The product can not be created without the variant dimension");
             }
         }
 
@@ -503,9 +502,8 @@ namespace Renraro.ShopifyConnector.Model
             // Names are matched case-insensitively using the current culture. Names with no
             // matching store channel are dropped, and the result follows the order of bcChannels
             // rather than the order of the names.
-            var channelz = bcChannels.Where(c => productChannels.Any(dc => dc.Equals(c.Name, StringComparison.CurrentCultureIgnoreCase))).Select(c => c.Id)
+            return bcChannels.Where(c => productChannels.Any(dc => dc.Equals(c.Name, StringComparison.CurrentCultureIgnoreCase))).Select(c => c.Id)
                 .ToList();
-            return channelz;
         }
 
         /// <summary>
@@ -522,12 +520,12 @@ namespace Renraro.ShopifyConnector.Model
 
             // Only products under the Response/Result/Channel/Products path are read, and every
             // matching Channel element contributes its products.
-            var factories = ecXml.XPathSelectElements("/Response/Result/Channel/Products/Product");
+            var productElements = ecXml.XPathSelectElements("/Response/Result/Channel/Products/Product");
 
 
             // Products are built eagerly in document order. Any exception from one constructor
             // propagates out of this call.
-            result.AddRange(factories.Select(factory => new EcProduct(factory, channels, categories, ecSettings, logger)));
+            result.AddRange(productElements.Select(productElement => new EcProduct(productElement, channels, categories, ecSettings, logger)));
 
             return result;
         }

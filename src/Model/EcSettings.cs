@@ -138,7 +138,7 @@ namespace Renraro.ShopifyConnector.Model
         /// <summary>
         /// The constructor for the EcSettings
         /// </summary>
-        public EcSettings(XDocument settings, ILogger<Backend.RenraroApiClient> logger)
+        public EcSettings(XDocument settings, ILogger<RenraroApiClient> logger)
         {
             
             foreach (XElement setting in settings.XPathSelectElements("/Response/Result/Channel/Settings/Setting"))
@@ -154,24 +154,24 @@ namespace Renraro.ShopifyConnector.Model
                     // Skips the one separator character after the prefix, so
                     // "BigCommerceVariantOptionsType_Color" yields the key "Color". Whatever
                     // character sits there is dropped unchecked.
-                    string defaultKey = key.Substring(length +1);
-                    string? blt = setting.Element("Value")?.Value;
+                    string optionKey = key.Substring(length +1);
+                    string? optionTypeValue = setting.Element("Value")?.Value;
                     // A missing, empty or unparsable value is skipped silently and logs no
                     // warning.
-                    if (!string.IsNullOrEmpty(blt) && Enum.TryParse(blt, true, out ProductOptionBase.TypeEnum t))
+                    if (!string.IsNullOrEmpty(optionTypeValue) && Enum.TryParse(optionTypeValue, true, out ProductOptionBase.TypeEnum optionType))
                     {
                         // Dictionary.Add throws ArgumentException when two settings produce the
                         // same option key.
-                        VariantOptionsTypes.Add(defaultKey, t);
+                        VariantOptionsTypes.Add(optionKey, optionType);
                     }
                 }
-                else if (Enum.TryParse(key, true, out BigCommerceSettingsEnum perfSetting))
+                else if (Enum.TryParse(key, true, out BigCommerceSettingsEnum bigCommerceSetting))
                 {
                     // A setting without a Value element is treated as an empty string, so each
                     // case below sees its invalid-input path.
                     string value = setting.Element("Value")?.Value ?? "";
 
-                    switch (perfSetting)
+                    switch (bigCommerceSetting)
                     {
                         case BigCommerceSettingsEnum.CategorySyncType:
                             // Once the setting is present, the constructor default is discarded.
@@ -243,9 +243,9 @@ namespace Renraro.ShopifyConnector.Model
                             }
                             break;
                         case BigCommerceSettingsEnum.BigCommerceProductKeyType:
-                            if (Enum.TryParse(value, true, out ProductKeyTypeEnum ekey))
+                            if (Enum.TryParse(value, true, out ProductKeyTypeEnum productKey))
                             {
-                                productKeyType = ekey;
+                                productKeyType = productKey;
                             }
                             else
                             {
@@ -294,7 +294,7 @@ namespace Renraro.ShopifyConnector.Model
             this.HasCategorySyncCollection = settings.XPathSelectElements("/Response/Result/Channel/Category/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.SyncCollection}", StringComparison.InvariantCultureIgnoreCase)) == true;
 
             this.UpdateCategorySyncValues = settings.XPathSelectElements("/Response/Result/Channel/Category/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.SyncID}", StringComparison.InvariantCultureIgnoreCase)) == true;
-            this.UpdateCategorySyncMsg = settings.XPathSelectElements("/Response/Result/Channel/Category/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals("SyncMsg", StringComparison.InvariantCultureIgnoreCase)) == true;
+            this.UpdateCategorySyncMsg = settings.XPathSelectElements("/Response/Result/Channel/Category/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.SyncMsg}", StringComparison.InvariantCultureIgnoreCase)) == true;
 
             // syncid and syncdate are kept as locals because the product key default needs both,
             // and syncdate is also passed to the variant check below.
@@ -303,7 +303,7 @@ namespace Renraro.ShopifyConnector.Model
             // Both SyncID and SyncDate must be mapped. Either one alone leaves this false, and
             // ProductKeyType then defaults to Sku.
             UpdateProductSyncValues = syncid && syncdate;
-            this.UpdateProductSyncMsg = settings.XPathSelectElements("/Response/Result/Channel/Product/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals("SyncMsg", StringComparison.InvariantCultureIgnoreCase)) == true;
+            this.UpdateProductSyncMsg = settings.XPathSelectElements("/Response/Result/Channel/Product/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.SyncMsg}", StringComparison.InvariantCultureIgnoreCase)) == true;
 
             // This must run after Culture is set, because the mappings are parsed with that
             // culture. It replaces the empty list from the initialiser.
@@ -315,7 +315,7 @@ namespace Renraro.ShopifyConnector.Model
         /// This only logs and never throws. It warns when product mappings write a VariantDimension
         /// and a SyncDate but the variant mappings have no SyncDate.
         /// </summary>
-        private static void validateVariantSyncDateMapping(XDocument settings, ILogger<Backend.RenraroApiClient> logger, bool updateProductSyncDate)
+        private static void validateVariantSyncDateMapping(XDocument settings, ILogger<RenraroApiClient> logger, bool updateProductSyncDate)
         {
             bool hasDimensionMapping = settings.XPathSelectElements("/Response/Result/Channel/Product/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.VariantDimension}", StringComparison.InvariantCultureIgnoreCase)) == true;
             bool hasSyncDate = settings.XPathSelectElements("/Response/Result/Channel/Variant/Mappings")?.Elements()?.Elements("To")?.Any(e => e.Value.Equals($"{MappingName.SyncDate}", StringComparison.InvariantCultureIgnoreCase)) == true;

@@ -208,9 +208,9 @@ namespace Renraro.ShopifyConnector.Model
             var ecVariants = new List<EcVariant>();
             if (variants != null && variants.Any())
             {
-                foreach (var ove in variants)
+                foreach (var variantElement in variants)
                 {
-                    ecVariants.Add(new EcVariant(bcProductId, ove, variantDimensions, ecSettings, logger));
+                    ecVariants.Add(new EcVariant(bcProductId, variantElement, variantDimensions, ecSettings, logger));
                 }
             }
 

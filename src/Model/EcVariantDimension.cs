@@ -98,10 +98,10 @@ namespace Renraro.ShopifyConnector.Model
             var ecOptions = new List<EcVariantDimension>();
             if (variantDimensionElements != null)
             {
-                foreach (var ove in variantDimensionElements)
+                foreach (var variantDimensionElement in variantDimensionElements)
                 {
                     // The sort order is the position in the element sequence, starting at 0.
-                    ecOptions.Add(new EcVariantDimension(bcProductId, ove, ecOptions.Count, ecSettings));
+                    ecOptions.Add(new EcVariantDimension(bcProductId, variantDimensionElement, ecOptions.Count, ecSettings));
                 }
             }
 

@@ -1,4 +1,3 @@
-using System.Net.NetworkInformation;
 using IO.Swagger.Model;
 using Newtonsoft.Json;
 using RestSharp;
@@ -163,7 +162,7 @@ namespace Renraro.ShopifyConnector.Services
                 return;
             }
 
-            var category_body = new Category1(
+            var categoryBody = new Category1(
                 parentId: ecCategories?.FirstOrDefault(c => c.Id == category.ParentId)?.BcCategoryId ?? 0,
                 name: category.Name,
                 description: category.Description,
@@ -179,8 +178,8 @@ namespace Renraro.ShopifyConnector.Services
                 imageUrl: category.ImageUrl,
                 customUrl: category.CustomUrl);
 
-            _logger.LogDebug("Create Category: " + JsonConvert.SerializeObject(category_body));
-            var response = await _bigCommerceApiClient.CategoriesApi.CreateCategoryAsync(category_body);
+            _logger.LogDebug("Create Category: " + JsonConvert.SerializeObject(categoryBody));
+            var response = await _bigCommerceApiClient.CategoriesApi.CreateCategoryAsync(categoryBody);
             // Stores the new ids on the source category so that later children can resolve this
             // one as their parent, and so that the delete step keeps this category.
             category.BcCategoryId = response.Data.Id;

@@ -54,7 +54,7 @@ namespace Renraro.ShopifyConnector.Services
         {
             // The runtime variables are loaded once for the worker's lifetime and saved only after
             // a sync completes.
-            RuntimeVariables runtimeVariables = Model.RuntimeVariables.GetRuntimeVariables();
+            RuntimeVariables runtimeVariables = RuntimeVariables.GetRuntimeVariables();
 
             // The loop ends only by an exception escaping the catch. On cancellation, the delay in
             // the catch throws again and leaves the method.
@@ -94,7 +94,7 @@ namespace Renraro.ShopifyConnector.Services
                         var allChannels = this._bigCommerceApiClient.ChannelsApi.ListChannelsAsync("");
                         var allChannelsAssignments = this._bigCommerceApiClient.ChannelAssignmentsApi.GetProductsChannelAssignmentsAsync("");
 
-                        var categoriesServices =
+                        var categoriesService =
                             new CategoriesService(
                                 this._renraroApiClient,
                                 this._bigCommerceApiClient,
@@ -104,7 +104,7 @@ namespace Renraro.ShopifyConnector.Services
 
                         // Categories are updated before products are synced, and the product
                         // service is given the resulting list.
-                        IEnumerable<Renraro.ShopifyConnector.Model.EcCategory> categories = await categoriesServices.UpdateAndGetCategoriesAsync();
+                        IEnumerable<EcCategory> categories = await categoriesService.UpdateAndGetCategoriesAsync();
                         var bigCommerceChannels = await allChannels;
                         var bigCommerceChannelAssignments = await allChannelsAssignments;
 
@@ -160,7 +160,7 @@ namespace Renraro.ShopifyConnector.Services
                 }
                 catch (Exception exception)
                 {
-                    this._logger.LogError(exception, exception?.Message);
+                    this._logger.LogError(exception, exception.Message);
 
                     // Any failure, including a cancelled delay in the try block, is logged and
                     // followed by a 10-second wait before the next attempt.

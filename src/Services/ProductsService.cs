@@ -88,10 +88,9 @@ namespace Renraro.ShopifyConnector.Services
                         limit: bcPagination.PerPage));
                 }
 
-                var myArray = tasksToGetInChunk.ToArray();
                 // This blocks until every page has arrived. If any page request fails, the run
                 // stops before any product is written.
-                Task.WaitAll(myArray);
+                Task.WaitAll(tasksToGetInChunk.ToArray());
 
                 foreach (var response in tasksToGetInChunk)
                 {
@@ -355,7 +354,7 @@ namespace Renraro.ShopifyConnector.Services
             var bcCustomFieldsTask = ecProduct.CustomFields != null
                 ? _bigCommerceApiClient.CustomFieldsApi.GetCustomFieldsAsync(productId: ecProduct.BcProductId)
                 : null;
-            var bcVarinatsTask = ecProduct.Variants.Any()
+            var bcVariantsTask = ecProduct.Variants.Any()
                 ? _bigCommerceApiClient.ProductVariantsApi.GetVariantsByProductIdAsync(productId: ecProduct.BcProductId)
                 : null;
             var bcVariantOptionsTask = _bigCommerceApiClient.ProductVariantOptionsApi.GetOptionsAsync(productId: ecProduct.BcProductId);
@@ -368,7 +367,7 @@ namespace Renraro.ShopifyConnector.Services
             // option and option value ids set by UpdateBcIds.
             await updateVariantOptions(ecProduct, await bcVariantOptionsTask);
 
-            var bcVariants = bcVarinatsTask != null ? await bcVarinatsTask : null;
+            var bcVariants = bcVariantsTask != null ? await bcVariantsTask : null;
             var allVariants = EcVariant.ToBcModel(ecProduct.Variants, bcVariants);
             // Variants without a store id cannot go in the product update. They are created
             // afterwards by updateVariants, while changed variants travel inside the update call.
@@ -479,8 +478,7 @@ namespace Renraro.ShopifyConnector.Services
                 videos: newVideos);
 
             _logger.LogDebug($"Update product id {ecProduct.BcProductId}: " + JsonConvert.SerializeObject(productToUpdate));
-            var response = await _bigCommerceApiClient.ProductsApi.UpdateProductAsync(productToUpdate, id: ecProduct.BcProductId);
-            return response;
+            return await _bigCommerceApiClient.ProductsApi.UpdateProductAsync(productToUpdate, id: ecProduct.BcProductId);
         }
 
         /// <summary>
@@ -497,24 +495,24 @@ namespace Renraro.ShopifyConnector.Services
                     .Where(v => v.DisplayName.Equals(variantDimension.Caption, StringComparison.InvariantCultureIgnoreCase))
                     .FirstOrDefault();
 
-                var variantDimensionToBeE = variantDimension.ToBcModel(bcCurrentVariantOption);
+                var bcOptionModel = variantDimension.ToBcModel(bcCurrentVariantOption);
 
-                if (variantDimensionToBeE.Id != null)
+                if (bcOptionModel.Id != null)
                 {
-                    if (variantDimensionToBeE.OptionValues.Any(ov => ov.Id == null))
+                    if (bcOptionModel.OptionValues.Any(ov => ov.Id == null))
                     {
-                        _logger.LogDebug("Update variant option: " + JsonConvert.SerializeObject(variantDimensionToBeE));
-                        var response = await _bigCommerceApiClient.ProductVariantOptionsApi.UpdateOptionAsync(variantDimensionToBeE, productId: ecProduct.BcProductId, id: variantDimensionToBeE.Id);
+                        _logger.LogDebug("Update variant option: " + JsonConvert.SerializeObject(bcOptionModel));
+                        var response = await _bigCommerceApiClient.ProductVariantOptionsApi.UpdateOptionAsync(bcOptionModel, productId: ecProduct.BcProductId, id: bcOptionModel.Id);
                         variantDimension.UpdateBcIds(response.Data);
                     }
                     else
                     {
-                        variantDimension.UpdateBcIds(variantDimensionToBeE);
+                        variantDimension.UpdateBcIds(bcOptionModel);
                     }
                 }
                 else
                 {
-                    var response = await _bigCommerceApiClient.ProductVariantOptionsApi.CreateOptionAsync(variantDimensionToBeE, productId: ecProduct.BcProductId);
+                    var response = await _bigCommerceApiClient.ProductVariantOptionsApi.CreateOptionAsync(bcOptionModel, productId: ecProduct.BcProductId);
                     variantDimension.UpdateBcIds(response.Data);
                 }
             }
@@ -533,7 +531,7 @@ namespace Renraro.ShopifyConnector.Services
                     .Where(v => v.DisplayName.Equals(variantDimension.Caption, StringComparison.InvariantCultureIgnoreCase))
                     .FirstOrDefault();
 
-                var variantDimensionToBeE = variantDimension.ToBcModel(bcCurrentVariantOption);
+                var bcOptionModel = variantDimension.ToBcModel(bcCurrentVariantOption);
 
                 // Dimensions that never got an option id have nothing in the store to trim.
                 if (variantDimension.BcOptionId != null)
@@ -545,7 +543,7 @@ namespace Renraro.ShopifyConnector.Services
                     foreach (var id in variantOptionValueToBeDelete)
                     {
                         _tasksToWaitFor.Add(_bigCommerceApiClient.ProductVariantOptionOptionValuesApi
-                            .DeleteOptionValueByIdAsync("", ecProduct.BcProductId, variantDimensionToBeE.Id, id));
+                            .DeleteOptionValueByIdAsync("", ecProduct.BcProductId, bcOptionModel.Id, id));
                     }
                 }
             }
@@ -653,7 +651,7 @@ namespace Renraro.ShopifyConnector.Services
                 // has no store id.
                 if (ecProduct.BcProductId != null && videoId != null)
                     _tasksToWaitFor.Add(_bigCommerceApiClient.ProductVideosApi.DeleteProductVideoAsync(
-                        productId: (int)ecProduct.BcProductId, id: videoId));
+                        productId: ecProduct.BcProductId, id: videoId));
             }
         }
 
@@ -672,10 +670,10 @@ namespace Renraro.ShopifyConnector.Services
             if (customFieldsToBeDelete != null)
             {
                 _logger.LogDebug($"Delete Custom field ids: {JsonConvert.SerializeObject(customFieldsToBeDelete)}");
-                foreach (var customFieldsToDelete in customFieldsToBeDelete)
+                foreach (var customFieldToDelete in customFieldsToBeDelete)
                 {
                     _tasksToWaitFor.Add(_bigCommerceApiClient.CustomFieldsApi.DeleteCustomFieldByIdAsync(
-                        productId: ecProduct.BcProductId, customfieldId: customFieldsToDelete.Id));
+                        productId: ecProduct.BcProductId, customfieldId: customFieldToDelete.Id));
                 }
             }
         }
@@ -685,7 +683,7 @@ namespace Renraro.ShopifyConnector.Services
         /// store fields with no source name. It returns the incoming list unchanged when the task
         /// or the source fields are null.
         /// </summary>
-        async static Task<List<CustomField1>?> customFieldsMethod(EcProduct ecProduct, Task<InlineResponse2003>? bcCustomFieldsTask,
+        async static Task<List<CustomField1>?> pairCustomFields(EcProduct ecProduct, Task<InlineResponse2003>? bcCustomFieldsTask,
             List<CustomField1>? customFieldsToBeDelete, List<ProductCustomFieldPut> updatedCustomFields)
         {
             if (bcCustomFieldsTask != null && ecProduct.CustomFields != null)
@@ -779,7 +777,7 @@ namespace Renraro.ShopifyConnector.Services
             // are deleted. Only products that are still visible are sent, each marked hidden.
             if (_ecSettings.ProductSyncType.HasFlag(SyncTypeEnum.Deactivate))
             {
-                var productsToDeactivate = productsOnlyInBc.Where(bc => bc.IsVisible == true) ?? new List<ProductFull>();
+                var productsToDeactivate = productsOnlyInBc.Where(bc => bc.IsVisible == true);
                 _logger.LogDebug($"{productsToDeactivate.Count()} products to be deactivated");
                 foreach (var productsToDeactivateChunk in productsToDeactivate.Chunk(UpdateChunkLimit))
                 {
@@ -829,18 +827,18 @@ namespace Renraro.ShopifyConnector.Services
                     break;
 
                 case ProductKeyTypeEnum.Sku:
-                    foreach (var ecProductsChunc in ecProducts.Where(p => p.BcProductId == null).Chunk(GetChunkLimit))
+                    foreach (var ecProductsChunk in ecProducts.Where(p => p.BcProductId == null).Chunk(GetChunkLimit))
                     {
                         _cancellationToken.ThrowIfCancellationRequested();
-                        if (ecProductsChunc.Any(p => string.IsNullOrEmpty(p.Sku)))
+                        if (ecProductsChunk.Any(p => string.IsNullOrEmpty(p.Sku)))
                             throw new Exception("The Product Key is set to Sku, the product sku is empty");
 
-                        var ecProductSkus = ecProductsChunc.Select(p => p.Sku).ToList();
+                        var ecProductSkus = ecProductsChunk.Select(p => p.Sku).ToList();
                         var bcProducts = await _bigCommerceApiClient.ProductsApi.GetProductsAsync(skuIn: ecProductSkus,
                             includeFields: "sku",
                             limit: GetChunkLimit);
 
-                        foreach (var product in ecProductsChunc)
+                        foreach (var product in ecProductsChunk)
                         {
                             product.BcProductId = bcProducts.Data
                                 .Where(p => p.Sku.Equals(product.Sku))
@@ -854,16 +852,16 @@ namespace Renraro.ShopifyConnector.Services
         async Task<IEnumerable<EcProduct>> getProductsNeedUpdate(IEnumerable<EcProduct> ecProducts)
         {
             var result = new List<EcProduct>();
-            foreach (var ecProductsChunc in ecProducts.Where(p => p.BcProductId != null).Chunk(GetChunkLimit))
+            foreach (var ecProductsChunk in ecProducts.Where(p => p.BcProductId != null).Chunk(GetChunkLimit))
             {
                 _cancellationToken.ThrowIfCancellationRequested();
-                var ecIds = ecProductsChunc.Select(p => p.BcProductId).ToList();
+                var ecIds = ecProductsChunk.Select(p => p.BcProductId).ToList();
                 _logger.LogDebug("Get product ids: " + JsonConvert.SerializeObject(ecIds));
                 var bcProducts = await _bigCommerceApiClient.ProductsApi.GetProductsAsync(idIn: ecIds,
                     includeFields: "date_modified",
                     limit: GetChunkLimit);
 
-                foreach (var product in ecProductsChunc)
+                foreach (var product in ecProductsChunk)
                 {
                     _cancellationToken.ThrowIfCancellationRequested();
                     // A product is kept only if the store returned its id with a modified date
