@@ -9,7 +9,7 @@ using static Renraro.ShopifyConnector.Tests.StandIn;
 namespace Renraro.ShopifyConnector.Tests;
 
 /// <summary>
-/// One test for each job of shared/JOBS.md, through the connector's own classes joined as the
+/// One test for each job of the connector, through the connector's own classes joined as the
 /// program joins them, against the stand-ins. They share AppData/RuntimeVariables.json, so they run
 /// one after the other.
 /// </summary>
@@ -32,7 +32,7 @@ public class JobTests
     internal static async Task<List<ProductFull>> StoreProducts(StandIn standIn) => (await standIn.Store.ProductsApi.GetProductsAsync()).Data;
 
     [Fact]
-    public async Task Job1And3_TheProgramStartsFromItsSettingsAndRetriesTheRefusedLicence()
+    public async Task TheProgramStartsFromItsSettingsAndRetriesTheRefusedLicence()
     {
         await using var standIn = await StartAsync(Data());
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Renraro.ShopifyConnector.dll"))
@@ -65,7 +65,7 @@ public class JobTests
     [InlineData("Channel")]
     [InlineData("GetDataUri")]
     [InlineData("RenraroToken")]
-    public void Job2_AMissingSettingIsLoggedAndThrown(string missing)
+    public void AMissingSettingIsLoggedAndThrown(string missing)
     {
         var options = new RenraroApiOptions { Channel = "Test", GetDataUri = "http://127.0.0.1:1/GetData.asmx", RenraroToken = "token" };
         typeof(RenraroApiOptions).GetProperty(missing)!.SetValue(options, "");
@@ -80,7 +80,7 @@ public class JobTests
     [Theory]
     [InlineData("5.2.9", false)]
     [InlineData("5.3.1", true)]
-    public async Task Job3_VersionsBelow531AreRefused(string version, bool accepted)
+    public async Task VersionsBelow531AreRefused(string version, bool accepted)
     {
         await using var standIn = await StartAsync(Data(version: version));
 
@@ -90,7 +90,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job4_SettingsComeFromTheConfiguration()
+    public async Task SettingsComeFromTheConfiguration()
     {
         await using var standIn = await StartAsync(Data(
             Setting("ProductSyncType", "Add,Delete") + Setting("CategorySyncType", "Update") +
@@ -118,7 +118,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job5_AFullThenADeltaRunIsSavedAndTheNextStartWaits()
+    public async Task AFullThenADeltaRunIsSavedAndTheNextStartWaits()
     {
         FreshRuntimeVariables();
         await using var standIn = await StartAsync(Data(
@@ -148,7 +148,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job6_TheChannelSetupMessagesAreLogged()
+    public async Task TheChannelSetupMessagesAreLogged()
     {
         await using var standIn = await StartAsync(Data(
             productMappings: "<Mapping><Feature><Name>Material</Name></Feature></Mapping>",
@@ -161,7 +161,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job7_CategoriesAreCreatedUnderTheirParentsAndStoreOnlyOnesHidden()
+    public async Task CategoriesAreCreatedUnderTheirParentsAndStoreOnlyOnesHidden()
     {
         await using var standIn = await StartAsync(Data(Setting("CategorySyncType", "Add,Update,Deactivate"),
             "<Category id=\"1\" parentid=\"0\">" + Fields("name", "Shoes") + "</Category>" +
@@ -180,7 +180,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job8_AFullSyncCreatesAProductWithAllItsPartsThenUpdatesItInPlace()
+    public async Task AFullSyncCreatesAProductWithAllItsPartsThenUpdatesItInPlace()
     {
         FreshRuntimeVariables();
         await using var standIn = await StartAsync(Data(
@@ -222,7 +222,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job9_ASkuDeltaReadsOnlyTheSavedWindowAndLinksBySku()
+    public async Task ASkuDeltaReadsOnlyTheSavedWindowAndLinksBySku()
     {
         await using var standIn = await StartAsync(Data(Setting("BigCommerceProductKeyType", "Sku"),
             products: Product(10, Fields("name", "Runner", "sku", "RUN"), modified: "2026-01-01T00:00:00") +
@@ -238,7 +238,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job9_AnIdDeltaSyncsOnlyMovedAndUnlinkedProducts()
+    public async Task AnIdDeltaSyncsOnlyMovedAndUnlinkedProducts()
     {
         await using var standIn = await StartAsync(Data());
         var same = await StoreProduct(standIn, "A");
@@ -257,7 +257,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job10_AFailingProductGetsItsMessageAndTheRunGoesOn()
+    public async Task AFailingProductGetsItsMessageAndTheRunGoesOn()
     {
         await using var standIn = await StartAsync(Data(products:
             Product(10, Fields("name", "Broken", "sku", "BRK"), "<Variants>" + Variant(101, "BRK-RED", "Red") + "</Variants>") +
