@@ -144,7 +144,7 @@ public class EcCategory
         var images = category?.XPathSelectElements("Images/Image");
         // The first Image URL overrides any image_url field; with no images the field value is
         // kept.
-        ImageUrl = images is not null && images.Any() ? images?.FirstOrDefault()?.Element("Url")?.Value ?? "" : ImageUrl;
+        ImageUrl = images is not null && images.Any() ? images.FirstOrDefault()?.Element("Url")?.Value ?? "" : ImageUrl;
     }
 
 

@@ -157,7 +157,7 @@ namespace Renraro.ShopifyConnector.Model
                     var variantValueElement = variantInstanceEcElement.Element("Field");
                     string value = "";
                     var mapping =
-                        settings.Mappings.FirstOrDefault(m => m.FeatureName.Equals(variantDimension?.FeatureName));
+                        settings.Mappings.FirstOrDefault(m => m.FeatureName.Equals(variantDimension.FeatureName));
 
                     // Formatting with culture and mapping only happens when the dimension has a
                     // configured mapping; otherwise the raw element text is used, and a missing
@@ -237,7 +237,7 @@ namespace Renraro.ShopifyConnector.Model
                     // already had.
                     if (optionValues.Count == bcVariant?.OptionValues.Count)
                     {
-                        ecVariant.BcVariantId = bcVariant?.Id;
+                        ecVariant.BcVariantId = bcVariant.Id;
                     }                
                     
                     bcModel.Add(new ProductVariantFull(

@@ -85,7 +85,7 @@ namespace Renraro.ShopifyConnector.Model
             {
                 variantOptionValue.BcOptionValueId = updatedBcVariantOption.OptionValues
                     .FirstOrDefault(ov =>
-                        ov.Label.Equals(variantOptionValue?.Value, StringComparison.InvariantCulture))
+                        ov.Label.Equals(variantOptionValue.Value, StringComparison.InvariantCulture))
                     ?.Id;
             }
         }
